@@ -1,0 +1,34 @@
+using Access.Mobile.Platform.Abstractions.Interfaces;
+using Access.Mobile.Platform.Implementations;
+using Access.Mobile.Platform.Interfaces;
+using System.IO;
+using System.Threading.Tasks;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(Access.Mobile.Platform.Droid.Implementations.FileService))]
+namespace Access.Mobile.Platform.Droid.Implementations
+{
+	public class FileService : Access.Mobile.Platform.Implementations.FileService
+    {
+        public FileService(IAppCenterService appCenterService, IXamarinService xamarinService) : base(appCenterService, xamarinService)
+        {
+        }
+
+        protected override async Task PlatformOpenFileAsync(string filePath)
+        {
+            try
+            {
+                await Launcher.OpenAsync(new OpenFileRequest("filename", new ReadOnlyFile(filePath)));
+                // The file is deleted once OpenAsync returns, so the handling app must already
+                // have read it by then.
+                File.Delete(filePath);
+            }
+            catch
+            {
+                // Rethrows unchanged; a failed open leaves the file in place.
+                throw;
+            }
+        }
+    }
+}
