@@ -15,7 +15,7 @@ namespace Access.Mobile.Platform.Droid
         public void OpenAppSettings()
         {
             // The package URI selects this app's own details page.
-            var intent = new Intent(global::Android.Provider.Settings.ActionApplicationDetailsSettings, global::Android.Net.Uri.Parse($"package:{global::Android.App.Application.Context.PackageName}"));
+            var intent = new Intent(global::Android.Provider.Settings.ActionApplicationDetailsSettings, global::Android.Net.Uri.Parse($"package:{(global::Android.App.Application.Context.PackageName)}"));
             // Starting an activity from the application context, not an activity, needs NewTask;
             // without it Android throws instead of opening the settings page.
             intent.AddFlags(ActivityFlags.NewTask);

@@ -8,7 +8,6 @@ using Android.Webkit;
 using Android.Views;
 using Android.Content;
 using Android.Gms.Common;
-using Android.Gms.Common.Apis;
 using Android.Graphics;
 using Android.Widget;
 using Android.Content.PM;
@@ -285,9 +284,9 @@ namespace Access.Mobile.Platform.Droid
         private void PlatformSpecificImplementations(IServiceCollection serviceCollection)
         {
             serviceCollection.AddSingleton<ICurrentActivityService, CurrentActivityService>();
-            serviceCollection.AddSingleton<IDeviceService, DeviceService>();
+            serviceCollection.AddSingleton<IDeviceService, Implementations.DeviceService>();
             serviceCollection.AddSingleton<IImageService, ImageService>();
-            serviceCollection.AddSingleton<IFileService, FileService>();
+            serviceCollection.AddSingleton<IFileService, Implementations.FileService>();
             serviceCollection.AddSingleton<ISecureStorageService, SecureStorageService>();
             serviceCollection.AddSingleton<ICallbackService, CallbackService>();
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
-using Access.Mobile.Platform.Abstractions.Extensions;
 using Access.Mobile.Platform.Abstractions.Interfaces;
 using Access.Mobile.Platform.JsApi.EventHandler;
 using Microsoft.Extensions.DependencyInjection;

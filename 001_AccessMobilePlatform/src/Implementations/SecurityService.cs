@@ -141,11 +141,11 @@ namespace Access.Mobile.Platform.Implementations
         {
             try
             {
-                // The identity is re-verified before any PIN page is shown. Only GotIdToken leads
+                // The identity is re-verified before any PIN page is shown. Only Successful leads
                 // to a reset, and every other outcome returns without navigating.
                 switch (await _authenticationService.VerifyAuthenticationAsync())
                 {
-                    case LoginResult.GotIdToken:
+                    case LoginResult.Successful:
                         {
                             var securityControl = await _navigationService.NavigateToSecurityPageAsync("Please enter new PIN");
 
@@ -162,7 +162,7 @@ namespace Access.Mobile.Platform.Implementations
 
                             return result;
                         }
-                    case LoginResult.NotSignedIn:
+                    case LoginResult.MismatchCredentials:
                         {
                             return new SecurityAuthenticationResult
                             {
@@ -170,7 +170,7 @@ namespace Access.Mobile.Platform.Implementations
                                 ErrorMessage = "Not possible to reset PIN as the currently signed user is different than the authenticated user."
                             };
                         }
-                    case LoginResult.Cancelled:
+                    case LoginResult.Canceled:
                         {
                             return new SecurityAuthenticationResult
                             {
@@ -178,7 +178,7 @@ namespace Access.Mobile.Platform.Implementations
                                 ErrorMessage = "Security verification cancelled by user."
                             };
                         }
-                    case LoginResult.FailedToAuthenticate:
+                    case LoginResult.CriticalError:
                         {
                             return new SecurityAuthenticationResult
                             {
@@ -235,7 +235,7 @@ namespace Access.Mobile.Platform.Implementations
             return new SecurityAuthenticationResult()
             {
                 ErrorMessage = biometricAuthenticationResult.ErrorMessage,
-                Status = biometricAuthenticationResult.Status
+                Status = (SecurityAuthenticationResultStatus)biometricAuthenticationResult.Status
             };
         }
 

@@ -4,11 +4,10 @@ using Access.Mobile.Platform.Helpers;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace Access.Mobile.Platform.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
+    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class EntryPage : ContentPage
     {
         /// <summary>

@@ -11,13 +11,13 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using Xamarin.Forms.Xaml;
 using AppConstants = Access.Mobile.Platform.Helpers.AppConstants;
+using DisplayOrientation = Access.Mobile.Platform.Abstractions.Enums.DisplayOrientation;
 using Page = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
 
 namespace Access.Mobile.Platform.Pages
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
+	[Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 	public partial class SecurityPage
 	{
 		public SecurityPageViewModel SecurityPageViewModel { get; set; }

@@ -459,7 +459,7 @@ namespace Access.Mobile.Platform.ViewModels
         }
 
         /// <summary>
-        /// Reset asks the user to sign in again. On Completed, only the handler is swapped; the
+        /// Reset asks the user to sign in again. On Successful, only the handler is swapped; the
         /// pending TaskCompletionSource is kept. This means a task from AuthenticateAsync completes
         /// as Authenticated once the new PIN is saved.
         /// </summary>
@@ -471,18 +471,18 @@ namespace Access.Mobile.Platform.ViewModels
 
                 switch (loginResult)
                 {
-                    case LoginResult.Completed:
+                    case LoginResult.Successful:
                         ResetText = string.Empty;
                         PinEntryText = "Please enter new PIN";
                         PinEnteredActionAsync = HandlePinEnteredOnResetAsync;
                         break;
-                    case LoginResult.WrongUser:
+                    case LoginResult.MismatchCredentials:
                         await _uiService.DisplayAlertAsync("PIN reset failed", "Not possible to reset PIN as the currently signed user is different than the authenticated user.", "OK");
                         break;
-                    case LoginResult.AuthenticationFailed:
+                    case LoginResult.CriticalError:
                         await _uiService.DisplayAlertAsync("PIN reset failed", "Not possible to reset PIN due to authentication failure.", "OK");
                         break;
-                    case LoginResult.Cancelled:
+                    case LoginResult.Canceled:
                         await _uiService.DisplayAlertAsync("PIN reset failed", "Security verification cancelled by user.", "OK");
                         break;
                     default:

@@ -10,7 +10,7 @@ namespace Access.Mobile.Platform.Droid.Identity
          LaunchMode=LaunchMode.SingleTop, ClearTaskOnLaunch=true)]
     [IntentFilter(new [] {Android.Content.Intent.ActionView},
          Categories = new[] {Android.Content.Intent.CategoryDefault, Android.Content.Intent.CategoryBrowsable},
-         DataScheme="accessloop",
+         DataScheme="loopapp",
          DataHost="io.identitymodel.native")]
     public class OidcCallbackActivity : Activity
     {

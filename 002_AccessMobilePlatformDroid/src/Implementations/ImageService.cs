@@ -1,5 +1,6 @@
 using Access.Mobile.Platform.Abstractions.Android;
 using Access.Mobile.Platform.Abstractions.Interfaces;
+using Access.Mobile.Platform.Abstractions.Models;
 using Access.Mobile.Platform.Droid.Helpers;
 using Access.Mobile.Platform.Droid.Interfaces;
 using Access.Mobile.Platform.Enums;
@@ -206,7 +207,7 @@ namespace Access.Mobile.Platform.Droid.Implementations
             {
                 return new ShareFileResult()
                 {
-                    Status = ResultStatus.FeatureNotSupported,
+                    Status = ResultStatus.NotSupported,
                     Error = new JsApiErrorResponse()
                     {
                         Type = "BadRequest",
@@ -220,7 +221,7 @@ namespace Access.Mobile.Platform.Droid.Implementations
             {
                 return new ShareFileResult()
                 {
-                    Status = ResultStatus.PermissionDenied,
+                    Status = ResultStatus.Forbidden,
                     Error = new JsApiErrorResponse()
                     {
                         Type = "Forbidden",
@@ -262,7 +263,7 @@ namespace Access.Mobile.Platform.Droid.Implementations
             {
                 return new ShareFileResult()
                 {
-                    Status = ResultStatus.PermissionDenied,
+                    Status = ResultStatus.Forbidden,
                     Error = new JsApiErrorResponse()
                     {
                         Type = "Forbidden",

@@ -16,6 +16,8 @@ using AWebView = Android.Webkit.WebView;
 using WebView = Xamarin.Forms.WebView;
 using WebViewClient = Android.Webkit.WebViewClient;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(HybridWebView), typeof(Access.Mobile.Platform.Droid.Renderers.HybridWebViewRenderer))]
+
 namespace Access.Mobile.Platform.Droid.Renderers
 {
     public class HybridWebViewRenderer : Xamarin.Forms.Platform.Android.ViewRenderer<HybridWebView, AWebView>

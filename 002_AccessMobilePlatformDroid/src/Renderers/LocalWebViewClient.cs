@@ -30,7 +30,7 @@ namespace Access.Mobile.Platform.Droid.Renderers
                 var fileStreamUri = request.Url;
                 var fileStreamPath = request.Url.Path;
 
-                if (!fileStreamUri.Host.Equals("offline.localcontent.example", StringComparison.CurrentCultureIgnoreCase))
+                if (!fileStreamUri.Host.Equals("offline.webapp.example", StringComparison.CurrentCultureIgnoreCase))
                     return base.ShouldInterceptRequest(view, request);
 
                 // An empty path or "/" maps to Public/index.html; any other path is appended as

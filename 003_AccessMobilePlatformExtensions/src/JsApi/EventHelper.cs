@@ -14,7 +14,7 @@ namespace Access.Mobile.Platform.Extensions.JsApi
         /// Returns null for null, empty or whitespace-only text instead of letting the serializer
         /// throw.
         /// </summary>
-        public static T Deserialize<T>(string request)
+        public static T Deserialize<T>(this string request)
             where T : class
         {
             if (!string.IsNullOrWhiteSpace(request))
@@ -28,22 +28,22 @@ namespace Access.Mobile.Platform.Extensions.JsApi
         /// <summary>
         /// Lowercased so the script gets true or false rather than True or False.
         /// </summary>
-        public static string ResolvePromise(string promiseId, bool responseData)
+        public static string ResolvePromise(this string promiseId, bool responseData)
         {
             return $"window.MobileApi.resolvePromise({ToStringLiteral(promiseId)}, {responseData.ToString().ToLower()})";
         }
 
-        public static string ResolvePromise(string promiseId, int responseData)
+        public static string ResolvePromise(this string promiseId, int responseData)
         {
             return $"window.MobileApi.resolvePromise({ToStringLiteral(promiseId)}, {responseData})";
         }
 
-        public static string ResolvePromise(string promiseId, string responseData)
+        public static string ResolvePromise(this string promiseId, string responseData)
         {
             return $"window.MobileApi.resolvePromise({ToStringLiteral(promiseId)}, {ToJsonLiteral(responseData)})";
         }
         
-        public static string ResolvePromise(string promiseId, object responseData)
+        public static string ResolvePromise(this string promiseId, object responseData)
         {
             return $"window.MobileApi.resolvePromise({ToStringLiteral(promiseId)}, {JsonSerializer.Serialize(responseData)})";
         }
@@ -80,7 +80,7 @@ namespace Access.Mobile.Platform.Extensions.JsApi
             }
         }
 
-        public static string RejectPromise(string promiseId, string errorType, string errorMessage)
+        public static string RejectPromise(this string promiseId, string errorType, string errorMessage)
         {
             var error = new JsApiErrorResponse
             {

@@ -4,6 +4,7 @@ using Access.Mobile.Platform.Abstractions.Models;
 using Access.Mobile.Platform.Authentication.Abstractions.Enums;
 using Access.Mobile.Platform.Authentication.Abstractions.Interfaces;
 using Access.Mobile.Platform.Extensions.JsApi;
+using Access.Mobile.Platform.Models;
 
 namespace Access.Mobile.Platform.Authentication.CalriNia.Events
 {

@@ -56,7 +56,7 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.Implementations
             {
                 // The email from the last successful sign-in is sent as a login hint so the
                 // identity server can pre-fill it.
-                var lastLoggedInUserEmail = _preferenceService.Get<string>(LastLoggedInUserEmail, null);
+                var lastLoggedInUserEmail = _preferenceService.Get(LastLoggedInUserEmail, default(string));
                 var oidcResponse = await _oidcService.LoginAsync(lastLoggedInUserEmail);
                 if (oidcResponse.IsError)
                 {
@@ -138,7 +138,7 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.Implementations
         {
             try
             {
-                var lastLoggedInUserEmail = _preferenceService.Get<string>(LastLoggedInUserEmail, null);
+                var lastLoggedInUserEmail = _preferenceService.Get(LastLoggedInUserEmail, default(string));
                 var oidcResponse = await _oidcService.LoginAsync(lastLoggedInUserEmail);
                 if (oidcResponse.IsError)
                 {

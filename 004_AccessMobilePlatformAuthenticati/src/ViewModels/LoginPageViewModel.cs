@@ -198,15 +198,15 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.ViewModels
                 BusyIndicatorMessage = "Getting things ready...";
                 IsBusyIndicatorVisible = true;
                 var result = await _authenticationService.AuthenticateAsync();
-                // Cancel and NoNetwork return without an alert. The finally block still clears the
+                // Canceled and InternetUnavailable return without an alert. The finally block still clears the
                 // busy indicator.
-                if (result == LoginResult.Cancel || result == LoginResult.NoNetwork)
+                if (result == LoginResult.Canceled || result == LoginResult.InternetUnavailable)
                 {
                     CanInitiateNewLogin(true);
                     return;
                 }
 
-                if (result == LoginResult.Fail)
+                if (result == LoginResult.CriticalError)
                 {
                     await _uiService.DisplayAlertAsync("Sign in issue", "We had problems signing you in. Please try again", "OK");
                     CanInitiateNewLogin(true);
@@ -231,7 +231,7 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.ViewModels
             }
             catch (Exception ex)
             {
-                // Any thrown exception shows the same alert as LoginResult.Fail and is also
+                // Any thrown exception shows the same alert as LoginResult.CriticalError and is also
                 // reported through TrackError.
                 await _uiService.DisplayAlertAsync("Sign in issue", "We had problems signing you in. Please try again", "OK");
                 _appCenterService.TrackError(ex);

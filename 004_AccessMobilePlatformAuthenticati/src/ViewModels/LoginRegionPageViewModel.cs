@@ -10,6 +10,7 @@ using Access.Mobile.Platform.Authentication.Abstractions.Enums;
 using Access.Mobile.Platform.Authentication.Abstractions.Interfaces;
 using Access.Mobile.Platform.Extensions.Async;
 using Xamarin.Forms;
+using Region = Access.Mobile.Platform.Abstractions.Enums.Region;
 
 namespace Access.Mobile.Platform.Authentication.CalriNia.ViewModels
 {
@@ -293,15 +294,15 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.ViewModels
                 BusyIndicatorMessage = "Getting things ready...";
                 IsBusyIndicatorVisible = true;
                 var result = await _authenticationService.AuthenticateAsync();
-                // Cancel and NoNetwork leave quietly with no alert. The finally block still resets
+                // Canceled and InternetUnavailable leave quietly with no alert. The finally block still resets
                 // the busy state.
-                if (result == LoginResult.Cancel || result == LoginResult.NoNetwork)
+                if (result == LoginResult.Canceled || result == LoginResult.InternetUnavailable)
                 {
                     CanInitiateNewLogin(true);
                     return;
                 }
 
-                if (result == LoginResult.Fail)
+                if (result == LoginResult.CriticalError)
                 {
                     await _uiService.DisplayAlertAsync("Sign in issue", "We had problems signing you in. Please try again", "OK");
                     CanInitiateNewLogin(true);
@@ -326,7 +327,7 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.ViewModels
             }
             catch (Exception ex)
             {
-                // Any exception gets the same alert as LoginResult.Fail and is then reported
+                // Any exception gets the same alert as LoginResult.CriticalError and is then reported
                 // through TrackError.
                 await _uiService.DisplayAlertAsync("Sign in issue", "We had problems signing you in. Please try again", "OK");
                 _appCenterService.TrackError(ex);

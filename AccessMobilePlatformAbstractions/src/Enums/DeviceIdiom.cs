@@ -1,0 +1,9 @@
+namespace Access.Mobile.Platform.Abstractions.Enums
+{
+    public enum DeviceIdiom
+    {
+        Unknown,
+        Phone,
+        Tablet
+    }
+}

@@ -1,0 +1,8 @@
+namespace Access.Mobile.Platform.Abstractions.Interfaces
+{
+    public interface IConnectivityService
+    {
+        string GetConnectionStatus();
+        bool HasInternetConnection();
+    }
+}

@@ -1,0 +1,6 @@
+namespace Access.Mobile.Platform.Abstractions.Messaging
+{
+    public class ConnectivityChangedMessage
+    {
+    }
+}
