@@ -269,7 +269,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public Page Shown { get; private set; }
         public IReadOnlyList<Page> Modals => Shown?.Navigation.ModalStack ?? (IReadOnlyList<Page>)Array.Empty<Page>();
-        public IVisualElementRenderer RendererOf(Element element) => _renderers.TryGetValue(element, out var r) ? r : null;
+        public IVisualElementRenderer RendererOf(Element element) => element != null && _renderers.TryGetValue(element, out var r) ? r : null;
 
         internal void Detach()
         {

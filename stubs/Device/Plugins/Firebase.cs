@@ -21,6 +21,32 @@ namespace Firebase.Messaging
     }
 }
 
+namespace StandIn
+{
+    using System;
+    using System.Linq;
+    using System.Reflection;
+    using Firebase.Messaging;
+
+    /// <summary>
+    /// Firebase's servers: they hand the app's messaging service its token and its messages.
+    /// </summary>
+    public static class Cloud
+    {
+        public static void NewToken(string token) => Deliver(service => service.OnNewToken(token));
+
+        public static void Message(IDictionary<string, string> data) => Deliver(service => service.OnMessageReceived(new RemoteMessage(data)));
+
+        static void Deliver(Action<FirebaseMessagingService> delivery)
+        {
+            var type = AppPackage.ServiceTypes.FirstOrDefault(t => typeof(FirebaseMessagingService).IsAssignableFrom(t) &&
+                t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains("com.google.firebase.MESSAGING_EVENT")))
+                ?? throw new InvalidOperationException("the app has no messaging service");
+            Looper.Post(() => delivery((FirebaseMessagingService)Activator.CreateInstance(type)));
+        }
+    }
+}
+
 namespace Android.Gms.Common
 {
     public static class ConnectionResult

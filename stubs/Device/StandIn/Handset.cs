@@ -121,6 +121,51 @@ namespace StandIn
             }
         }
 
+        #region What the user does to the phone
+
+        public static void SetOnline(bool online)
+        {
+            if (Online == online)
+                return;
+            Online = online;
+            Looper.Post(Xamarin.Essentials.Connectivity.Raise);
+        }
+
+        public static void SetKeyboard(bool shown)
+        {
+            KeyboardPx = shown ? 900 : 0;
+            Activities.Top?.Window.ScheduleLayout();
+        }
+
+        public static void Turn()
+        {
+            PhysicalRotation = (PhysicalRotation + 90) % 360;
+            Activities.UpdateDisplay();
+        }
+
+        public static void SetDarkTheme(bool dark)
+        {
+            if (DarkTheme == dark)
+                return;
+            DarkTheme = dark;
+            Activities.ConfigurationChanged(Android.Content.PM.ConfigChanges.UiMode);
+        }
+
+        /// <summary>
+        /// The app's process ends: its activities, dialogs and the state the SDKs kept in it go.
+        /// </summary>
+        public static void KillApp()
+        {
+            Activities.Kill();
+            Alerts.Clear();
+            Fingerprint = null;
+            Xamarin.Essentials.Connectivity.Forget();
+            typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)?.Invoke(null, null);
+            Xamarin.Forms.Application.ClearCurrent();
+        }
+
+        #endregion
+
         /// <summary>
         /// A new phone: nothing installed yet has stored anything.
         /// </summary>
@@ -141,6 +186,9 @@ namespace StandIn
             Fingerprint = null;
             DataDirectory = Path.Combine(Path.GetTempPath(), "standin-phone-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDirectory);
+            // The app's home, as Android gives each app its own data folder.
+            Environment.SetEnvironmentVariable("HOME", DataDirectory);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(DataDirectory, "files"));
         }
 
         class Observer<T> : IObserver<T>

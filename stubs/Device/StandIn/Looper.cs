@@ -71,6 +71,7 @@ namespace StandIn
 
         static void Run(Action action)
         {
+            if (Environment.GetEnvironmentVariable("STANDIN_TRACE") != null) Console.Error.WriteLine("run " + action.Method.DeclaringType + "." + action.Method.Name);
             try
             {
                 action();

@@ -1,0 +1,18 @@
+// The start: dotnet run --project stubs/Phone [Section.Field=value ...] < commands
+using System;
+using Phone;
+using Servers;
+
+var servers = StandInServers.StartAsync(5080).GetAwaiter().GetResult();
+foreach (var setting in args)
+    PhoneUser.ApplySetting(setting);
+
+var phone = new PhoneUser();
+Console.Write(phone.Launch());
+string line;
+while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+{
+    Console.WriteLine("$ " + line);
+    Console.Write(phone.Run(line));
+}
+servers.DisposeAsync().AsTask().GetAwaiter().GetResult();
