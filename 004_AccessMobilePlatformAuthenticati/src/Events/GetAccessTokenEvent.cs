@@ -48,14 +48,14 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.Events
                 // rejecting.
                 if (_platformService.AppSpecificSettings_SupportOffline)
                 {
-                    return EventHelper.ResolvePromise(parameters?.PromiseId, "'" + accessToken + "'");
+                    return EventHelper.ResolvePromise(parameters?.PromiseId, accessToken);
                 }
                 
                 return EventHelper.RejectPromise(parameters?.PromiseId, "AuthenticationError", "Unable to obtain new AccessToken");
             }
 
-            // The token is wrapped in single quotes so it reaches the script as a string literal.
-            return EventHelper.ResolvePromise(parameters?.PromiseId, "'" + accessToken + "'");
+            // ResolvePromise sends the token to the script as a string literal.
+            return EventHelper.ResolvePromise(parameters?.PromiseId, accessToken);
         }
     }
 }

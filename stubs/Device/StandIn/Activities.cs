@@ -50,7 +50,7 @@ namespace StandIn
         public static void Finish(Activity activity)
         {
             activity.IsFinishing = true;
-            Looper.Post(() => Remove(activity, true));
+            Looper.Post(() => Remove(activity, true, true));
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace StandIn
                                      (attribute.LaunchMode == LaunchMode.SingleTop && existing == Top)))
             {
                 foreach (var above in Stack.Skip(Stack.IndexOf(existing) + 1).Reverse().ToList())
-                    Remove(above, true);
+                    Remove(above, true, false);
                 existing.PerformNewIntent(intent);
                 Bring(existing);
                 UpdateDisplay();
@@ -177,7 +177,7 @@ namespace StandIn
             UpdateDisplay();
         }
 
-        static void Remove(Activity activity, bool deliverResult)
+        static void Remove(Activity activity, bool deliverResult, bool resumeNext)
         {
             if (!Stack.Contains(activity))
                 return;
@@ -187,7 +187,7 @@ namespace StandIn
             Stack.Remove(activity);
             if (deliverResult && activity.RequestCode >= 0 && activity.Caller != null && Stack.Contains(activity.Caller))
                 activity.Caller.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
-            if (wasTop && !InBackground)
+            if (wasTop && !InBackground && resumeNext)
             {
                 if (Top == null) InBackground = true;
                 else if (!Top.IsFinishing) Bring(Top);
