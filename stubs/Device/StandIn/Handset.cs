@@ -184,6 +184,8 @@ namespace StandIn
             FirebaseToken = null;
             Alerts.Clear();
             Fingerprint = null;
+            Shade.Channels.Clear();
+            Shade.Posted.Clear();
             DataDirectory = Path.Combine(Path.GetTempPath(), "standin-phone-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataDirectory);
             // The app's home, as Android gives each app its own data folder.

@@ -71,7 +71,6 @@ namespace StandIn
 
         static void Run(Action action)
         {
-            if (Environment.GetEnvironmentVariable("STANDIN_TRACE") != null) Console.Error.WriteLine("run " + action.Method.DeclaringType + "." + action.Method.Name);
             try
             {
                 action();
@@ -104,7 +103,9 @@ namespace StandIn
                 bool working = ThreadPool.PendingWorkItemCount > 0 || Handset.RequestsInFlight > 0;
                 if (working)
                     quiet.Restart();
-                var needed = busy ? TimeSpan.FromMilliseconds(1500) : TimeSpan.FromMilliseconds(120);
+                // Started work with nothing to run waits on a timer (a short delay, an animation)
+                // or on the user, so a little longer than the app's own delays is enough.
+                var needed = busy ? TimeSpan.FromMilliseconds(450) : TimeSpan.FromMilliseconds(120);
                 if (quiet.Elapsed >= needed)
                     return;
             }

@@ -52,7 +52,7 @@ namespace StandIn
         public string Html { get; private set; } = "";
         public string Problem { get; private set; }
 
-        public override string WaitingFor => "browser " + Url;
+        public override string WaitingFor => "browser";
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
