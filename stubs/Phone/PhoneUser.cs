@@ -59,8 +59,9 @@ namespace Phone
         /// </summary>
         public string Launch()
         {
+            var waiting = Looper.PendingOperations;
             Activities.Open();
-            Looper.Settle();
+            Looper.Settle(waitingBefore: waiting);
             return Report() + Screen();
         }
 
@@ -70,15 +71,16 @@ namespace Phone
             if (words.Length == 0)
                 return "";
             var rest = line.Trim().Substring(words[0].Length).Trim();
+            var waiting = Looper.PendingOperations;
             try
             {
                 var answer = Do(words[0], words.Skip(1).ToArray(), rest);
-                Looper.Settle();
+                Looper.Settle(waitingBefore: waiting);
                 return answer + Report();
             }
             catch (Exception e) when (!(e is TargetInvocationException))
             {
-                Looper.Settle();
+                Looper.Settle(waitingBefore: waiting);
                 return $"! {e.Message}\n" + Report();
             }
         }

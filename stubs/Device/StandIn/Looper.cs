@@ -84,14 +84,17 @@ namespace StandIn
         }
 
         /// <summary>
-        /// Lets the app settle: runs work until nothing is queued, no started work is still
-        /// running (or it waits for the user), and nothing new has come for a short while.
+        /// Lets the app settle: runs work until nothing is queued, the work it started has ended
+        /// (or waits for the user), and nothing new has come for a short while.
         /// </summary>
-        public static void Settle(TimeSpan? longest = null)
+        public static void Settle(TimeSpan? longest = null, int? waitingBefore = null)
         {
             var limit = Stopwatch.StartNew();
             var quiet = Stopwatch.StartNew();
             var max = longest ?? TimeSpan.FromSeconds(30);
+            // Work started before the user's last action that is still running waits on the user
+            // (a page shown until the user acts); only work started since counts as busy.
+            var waiting = waitingBefore ?? PendingOperations;
             while (limit.Elapsed < max)
             {
                 if (Pump(TimeSpan.FromMilliseconds(10)))
@@ -99,7 +102,8 @@ namespace StandIn
                     quiet.Restart();
                     continue;
                 }
-                bool busy = PendingOperations > 0 && Handset.WaitingFor == null;
+                waiting = Math.Min(waiting, PendingOperations);
+                bool busy = PendingOperations > waiting && Handset.WaitingFor == null;
                 bool working = ThreadPool.PendingWorkItemCount > 0 || Handset.RequestsInFlight > 0;
                 if (working)
                     quiet.Restart();
