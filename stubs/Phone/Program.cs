@@ -1,5 +1,6 @@
 // The start: dotnet run --project stubs/Phone [Section.Field=value ...] < commands
 using System;
+using System.Threading;
 using Phone;
 using Servers;
 
@@ -15,4 +16,7 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
     Console.WriteLine("$ " + line);
     Console.Write(phone.Run(line));
 }
+
+// The phone's main thread stops here, so the servers finish off the thread pool.
+SynchronizationContext.SetSynchronizationContext(null);
 servers.DisposeAsync().AsTask().GetAwaiter().GetResult();
