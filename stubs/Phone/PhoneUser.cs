@@ -137,7 +137,6 @@ namespace Phone
                     Handset.SetKeyboard(rest == "show");
                     return "";
                 case "token":
-                    Handset.FirebaseToken = rest;
                     Cloud.NewToken(rest);
                     return "";
                 case "push":

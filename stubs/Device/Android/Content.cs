@@ -21,7 +21,6 @@ namespace Android.Content
         public ContentResolver ContentResolver { get; } = new ContentResolver();
         public Resources Resources { get; } = new Resources();
         public AssetManager Assets { get; } = new AssetManager();
-        public virtual Context ApplicationContext => Application.Context;
 
         public virtual void StartActivity(Intent intent) => Activities.Start(intent, null, -1);
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));

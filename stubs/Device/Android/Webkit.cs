@@ -24,8 +24,6 @@ namespace Android.Webkit
     public interface IWebResourceRequest
     {
         Android.Net.Uri Url { get; }
-        string Method { get; }
-        bool IsForMainFrame { get; }
     }
 
     class WebResourceRequest : IWebResourceRequest
@@ -33,33 +31,22 @@ namespace Android.Webkit
         public WebResourceRequest(string url) { Url = Android.Net.Uri.Parse(url); }
 
         public Android.Net.Uri Url { get; }
-        public string Method => "GET";
-        public bool IsForMainFrame => true;
     }
 
     public class WebResourceResponse : Java.Lang.Object
     {
         public WebResourceResponse(string mimeType, string encoding, int statusCode, string reasonPhrase, IDictionary<string, string> responseHeaders, Stream data)
         {
-            MimeType = mimeType;
             StatusCode = statusCode;
-            ReasonPhrase = reasonPhrase;
-            ResponseHeaders = responseHeaders;
             Data = data;
         }
 
-        public string MimeType { get; }
         public int StatusCode { get; }
-        public string ReasonPhrase { get; }
-        public IDictionary<string, string> ResponseHeaders { get; }
         public Stream Data { get; }
     }
 
     public class WebResourceError : Java.Lang.Object
     {
-        public WebResourceError(string description) { Description = description; }
-
-        public string Description { get; }
     }
 
     public class WebSettings : Java.Lang.Object
@@ -72,14 +59,9 @@ namespace Android.Webkit
 
     public class WebBackForwardList : Java.Lang.Object
     {
-        internal WebBackForwardList(int currentIndex, int size)
-        {
-            CurrentIndex = currentIndex;
-            Size = size;
-        }
+        internal WebBackForwardList(int currentIndex) { CurrentIndex = currentIndex; }
 
         public int CurrentIndex { get; }
-        public int Size { get; }
     }
 
     public class WebViewClient : Java.Lang.Object
@@ -144,7 +126,7 @@ namespace Android.Webkit
             Load(_history[_index]);
         }
 
-        public WebBackForwardList CopyBackForwardList() => new WebBackForwardList(_index, _history.Count);
+        public WebBackForwardList CopyBackForwardList() => new WebBackForwardList(_index);
 
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
@@ -194,7 +176,7 @@ namespace Android.Webkit
             catch (HttpRequestException e)
             {
                 PageState = "error: " + e.Message;
-                _client.OnReceivedError(this, request, new WebResourceError(e.Message));
+                _client.OnReceivedError(this, request, new WebResourceError());
             }
         }
 

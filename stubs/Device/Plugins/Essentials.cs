@@ -30,8 +30,8 @@ namespace Xamarin.Essentials
 
     public static class AppInfo
     {
-        public static string VersionString => "4.5.0";
-        public static string BuildString => "143";
+        public static string VersionString => AppPackage.VersionName;
+        public static string BuildString => AppPackage.VersionCode;
     }
 
     public readonly struct DevicePlatform : IEquatable<DevicePlatform>

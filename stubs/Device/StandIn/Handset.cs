@@ -64,7 +64,6 @@ namespace StandIn
         public static HashSet<string> GrantedPermissions { get; private set; }
         public static HashSet<string> DeniedPermissions { get; private set; }
         public static bool BiometryAvailable { get; set; }
-        public static string FirebaseToken { get; set; }
         public static string DataDirectory { get; private set; }
         public static int SdkInt => 34;
 
@@ -181,7 +180,6 @@ namespace StandIn
             PhysicalRotation = 0;
             DisplayRotation = 0;
             KeyboardPx = 0;
-            FirebaseToken = null;
             Alerts.Clear();
             Fingerprint = null;
             Shade.Channels.Clear();
