@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -79,6 +80,7 @@ namespace AccessMobilePlatform.Tests
             Handset.KillApp();
             Looper.Settle(TimeSpan.FromSeconds(2));
             SynchronizationContext.SetSynchronizationContext(null);
+            Directory.Delete(Handset.DataDirectory, true);
         }
 
         static StandInServers StartServers()

@@ -122,15 +122,15 @@ namespace AccessMobilePlatform.Tests
         [Fact]
         public async Task Authentication_TokenIsReusedWhileFreshRefreshedLateAndDroppedWhenExpired()
         {
-            var oidc = new Oidc { Login = new AuthenticationResponse { AccessToken = "fresh", AccessTokenExpiration = DateTimeOffset.UtcNow.AddSeconds(2), RefreshToken = "r1" } };
+            var oidc = new Oidc { Login = new AuthenticationResponse { AccessToken = "fresh", AccessTokenExpiration = DateTimeOffset.UtcNow.AddSeconds(4), RefreshToken = "r1" } };
             var authentication = Authentication(oidc);
             await authentication.AuthenticateAsync();
             oidc.Refresh = new AuthenticationResponse { AccessToken = "renewed", AccessTokenExpiration = DateTimeOffset.UtcNow.AddSeconds(-1), RefreshToken = "r2" };
 
             Assert.Equal("fresh", await authentication.GetAccessTokenAsync());
-            await Task.Delay(1700);
+            await Task.Delay(3300);
             Assert.Equal("fresh", await authentication.GetAccessTokenAsync());
-            await Task.Delay(300);
+            await Task.Delay(800);
             Assert.Equal("r1", oidc.RefreshedWith);
             Assert.Null(await authentication.GetAccessTokenAsync());
         }

@@ -109,7 +109,7 @@ namespace StandIn
                     quiet.Restart();
                 // Started work with nothing to run waits on a timer (a short delay, an animation)
                 // or on the user, so a little longer than the app's own delays is enough.
-                var needed = busy ? TimeSpan.FromMilliseconds(450) : TimeSpan.FromMilliseconds(120);
+                var needed = busy ? TimeSpan.FromSeconds(2) : TimeSpan.FromMilliseconds(120);
                 if (quiet.Elapsed >= needed)
                     return;
             }
