@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Text.Json;
 using System.Threading.Tasks;
 using Access.Mobile.Platform;
 using Access.Mobile.Platform.Controls;
@@ -78,10 +77,10 @@ namespace Phone
                 Looper.Settle(waitingBefore: waiting);
                 return answer + Report();
             }
-            catch (Exception e) when (!(e is TargetInvocationException))
+            catch (Exception e)
             {
                 Looper.Settle(waitingBefore: waiting);
-                return $"! {e.Message}\n" + Report();
+                return $"! {(e as TargetInvocationException)?.InnerException?.Message ?? e.Message}\n" + Report();
             }
         }
 
@@ -92,9 +91,9 @@ namespace Phone
                 case "screen":
                     return Screen();
                 case "tap":
-                    var times = args.Length > 1 && int.TryParse(args.Last(), out var count) ? count : 1;
-                    var target = times > 1 || (args.Length > 1 && int.TryParse(args.Last(), out _)) ? string.Join(" ", args.Take(args.Length - 1)) : rest;
-                    for (var i = 0; i < times; i++)
+                    var counted = args.Length > 1 && int.TryParse(args.Last(), out _);
+                    var target = counted ? string.Join(" ", args.Take(args.Length - 1)) : rest;
+                    for (var i = 0; i < (counted ? int.Parse(args.Last()) : 1); i++)
                     {
                         Tap(target);
                         Looper.Pump(TimeSpan.FromMilliseconds(50));
@@ -181,7 +180,6 @@ namespace Phone
                     _calls.Add(Call(args));
                     return "";
                 case "wait":
-                    Looper.Settle(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));
                     var until = DateTime.UtcNow.AddSeconds(double.Parse(rest, CultureInfo.InvariantCulture));
                     while (DateTime.UtcNow < until)
                         Looper.Pump(TimeSpan.FromMilliseconds(20));

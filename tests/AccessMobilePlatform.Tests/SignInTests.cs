@@ -1,3 +1,7 @@
+using System;
+using Access.Mobile.Platform;
+using Access.Mobile.Platform.Abstractions.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace AccessMobilePlatform.Tests
@@ -95,6 +99,8 @@ namespace AccessMobilePlatform.Tests
             phone.Do("wait 1.2");
             phone.Do("tap Logo 7");
             Assert.Contains("waiting: alert \"New environment selected\" Selected environment Local", phone.Screen);
+            var local = App.ServiceProvider.GetService<IEnvironmentService>().CurrentEnvironment;
+            Assert.Equal(("http://localhost:5080/", "/api/v1/mobile/handshake/"), (local.Identity, new Uri(local.HandShakeUrl).AbsolutePath));
         }
 
         [Fact]

@@ -108,8 +108,13 @@ namespace Android.Webkit
         public void AddJavascriptInterface(Java.Lang.Object target, string name) => _interfaces[name] = target;
         public void RemoveJavascriptInterface(string name) => _interfaces.Remove(name);
 
+        /// <summary>
+        /// An empty address loads nothing.
+        /// </summary>
         public void LoadUrl(string url)
         {
+            if (string.IsNullOrEmpty(url))
+                return;
             _history.RemoveRange(_index + 1, _history.Count - _index - 1);
             _history.Add(url);
             _index = _history.Count - 1;
