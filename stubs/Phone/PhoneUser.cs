@@ -256,7 +256,7 @@ namespace Phone
             return root?.Modals.LastOrDefault() ?? root?.Shown;
         }
 
-        public AWebView WebView()
+        static AWebView WebView()
         {
             var root = ShownRoot();
             var element = root?.Shown?.Descendants().OfType<HybridWebView>().FirstOrDefault();
