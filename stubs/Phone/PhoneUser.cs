@@ -173,8 +173,9 @@ namespace Phone
                     TopActivity<CameraActivity>().TakePhoto(rest);
                     return "";
                 case "deny":
-                    Handset.DeniedPermissions.Add(rest == "notifications" ? Android.Manifest.Permission.PostNotifications : rest);
-                    Handset.GrantedPermissions.Remove(rest == "notifications" ? Android.Manifest.Permission.PostNotifications : rest);
+                    var permission = rest == "notifications" ? Android.Manifest.Permission.PostNotifications : rest;
+                    Handset.DeniedPermissions.Add(permission);
+                    Handset.GrantedPermissions.Remove(permission);
                     return "";
                 case "call":
                     _calls.Add(Call(args));

@@ -11,8 +11,6 @@ namespace AccessMobilePlatform.Tests
     /// </summary>
     public class DeviceTests
     {
-        const string Loaded = "js {\"actionType\":\"webApplicationLoaded\",\"promiseId\":\"loaded\"}";
-
         [Fact]
         public void PushNotification_GoesToTheShadeAndToTheWebAppWhenTapped()
         {
@@ -38,7 +36,7 @@ namespace AccessMobilePlatform.Tests
             Assert.DoesNotContain("pushNotificationReceivedEvent", phone.Do("open-notification 1"));
             Assert.Contains("[MainPage]", phone.Screen);
 
-            Assert.Contains("\"Notification\":{\"Title\":\"Later\",\"Message\":\"Read this\",\"SubscriptionId\":\"sub-2\",\"CustomData\":null}", phone.Do(Loaded));
+            Assert.Contains("\"Notification\":{\"Title\":\"Later\",\"Message\":\"Read this\",\"SubscriptionId\":\"sub-2\",\"CustomData\":null}", phone.Do(PhoneSession.WebApplicationLoaded));
         }
 
         [Fact]
@@ -113,7 +111,7 @@ namespace AccessMobilePlatform.Tests
             phone.Do("theme dark");
 
             Assert.Contains("[MainPage]", phone.Screen);
-            Assert.Contains("\"Theme\":\"dark\"", phone.Do(Loaded));
+            Assert.Contains("\"Theme\":\"dark\"", phone.Do(PhoneSession.WebApplicationLoaded));
             Assert.Equal(Xamarin.Forms.Color.FromHex("#292D36"), Xamarin.Forms.Application.Current.Resources["LoginPageBackgroundColor"]);
         }
 

@@ -27,6 +27,11 @@ namespace AccessMobilePlatform.Tests
 
         public static StandInServers Servers { get; } = StartServers();
 
+        /// <summary>
+        /// The page tells the app it has loaded.
+        /// </summary>
+        public const string WebApplicationLoaded = "js {\"actionType\":\"webApplicationLoaded\",\"promiseId\":\"loaded\"}";
+
         readonly PhoneUser _phone;
 
         public PhoneSession(params string[] settings)
@@ -67,7 +72,7 @@ namespace AccessMobilePlatform.Tests
         public string SignInToWebApp(string email = "ann@example.com")
         {
             SignIn(email);
-            return Do("js {\"actionType\":\"webApplicationLoaded\",\"promiseId\":\"loaded\"}");
+            return Do(WebApplicationLoaded);
         }
 
         /// <summary>

@@ -161,7 +161,7 @@ namespace Android.Webkit
             var intercepted = _client.ShouldInterceptRequest(this, request);
             if (intercepted != null)
             {
-                PageState = $"{intercepted.StatusCode} {Text(new StreamReader(intercepted.Data).ReadToEnd())}";
+                PageState = $"{intercepted.StatusCode} {Html.VisibleText(new StreamReader(intercepted.Data).ReadToEnd())}";
                 if (intercepted.StatusCode >= 400)
                     _client.OnReceivedHttpError(this, request, intercepted);
                 return;
@@ -172,7 +172,7 @@ namespace Android.Webkit
                     throw new HttpRequestException("net::ERR_INTERNET_DISCONNECTED");
                 var response = await _http.GetAsync(url);
                 var body = await response.Content.ReadAsStringAsync();
-                PageState = $"{(int)response.StatusCode} {Text(body)}";
+                PageState = $"{(int)response.StatusCode} {Html.VisibleText(body)}";
                 if ((int)response.StatusCode >= 400)
                     _client.OnReceivedHttpError(this, request, new WebResourceResponse(
                         response.Content.Headers.ContentType?.MediaType, null, (int)response.StatusCode,
@@ -184,8 +184,6 @@ namespace Android.Webkit
                 _client.OnReceivedError(this, request, new WebResourceError());
             }
         }
-
-        static string Text(string html) => Html.VisibleText(html);
     }
 }
 

@@ -1,6 +1,5 @@
 // Stand-in for Mono.Android's Java.* bindings that the app uses.
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace Java.Lang
@@ -46,25 +45,10 @@ namespace Java.Net
 {
     public static class URLConnection
     {
-        static readonly Dictionary<string, string> _types = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
-        {
-            [".html"] = "text/html",
-            [".htm"] = "text/html",
-            [".css"] = "text/css",
-            [".txt"] = "text/plain",
-            [".json"] = "application/json",
-            [".png"] = "image/png",
-            [".jpg"] = "image/jpeg",
-            [".jpeg"] = "image/jpeg",
-            [".gif"] = "image/gif",
-            [".svg"] = "image/svg+xml"
-        };
-
         /// <summary>
         /// The type for the name's extension; null for an extension it does not know, such as .js.
         /// </summary>
-        public static string GuessContentTypeFromName(string name) =>
-            _types.TryGetValue(Path.GetExtension(name ?? ""), out var type) ? type : null;
+        public static string GuessContentTypeFromName(string name) => StandIn.ContentFiles.KnownMimeTypeOf(name);
 
         /// <summary>
         /// Looks at the first bytes and puts the stream back where it was.

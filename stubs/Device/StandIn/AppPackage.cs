@@ -82,6 +82,11 @@ namespace StandIn
 
         static readonly Dictionary<string, string> _mimeTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
+            [".html"] = "text/html",
+            [".htm"] = "text/html",
+            [".css"] = "text/css",
+            [".json"] = "application/json",
+            [".svg"] = "image/svg+xml",
             [".jpg"] = "image/jpeg",
             [".jpeg"] = "image/jpeg",
             [".png"] = "image/png",
@@ -95,8 +100,13 @@ namespace StandIn
             [".csv"] = "text/csv"
         };
 
-        public static string MimeTypeOf(string path) =>
-            _mimeTypes.TryGetValue(Path.GetExtension(path ?? ""), out var type) ? type : "application/octet-stream";
+        public static string MimeTypeOf(string path) => KnownMimeTypeOf(path) ?? "application/octet-stream";
+
+        /// <summary>
+        /// The type for the name's extension; null for one it does not know, such as .js.
+        /// </summary>
+        public static string KnownMimeTypeOf(string path) =>
+            _mimeTypes.TryGetValue(Path.GetExtension(path ?? ""), out var type) ? type : null;
 
         /// <summary>
         /// A URI that another app hands over for one of its own files.
