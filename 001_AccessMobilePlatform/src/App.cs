@@ -61,16 +61,25 @@ namespace Access.Mobile.Platform
         }
 
         /// <summary>
-        /// With PIN security set up, the user must pass it before the stored refresh token is used.
+        /// With PIN security on, the stored refresh token is used only once a PIN is set up and the
+        /// user passes it; a failed or cancelled check signs the user out, as on resume.
         /// </summary>
         private async Task<bool> SignInWithStoredTokenAsync()
         {
-            if (AppConstants.AppSpecificSettings.EnableSecuritySignIn &&
-                ServiceProvider.GetService<IPreferenceService>().Get(AppConstants.PreferenceServiceKeys.SuccessfullySetupPIN, false))
+            if (AppConstants.AppSpecificSettings.EnableSecuritySignIn)
             {
+                // Without a PIN, or without a stored sign-in, the login page leads on (to PIN setup
+                // when none was set up).
+                if (!ServiceProvider.GetService<IPreferenceService>().Get(AppConstants.PreferenceServiceKeys.SuccessfullySetupPIN, false) ||
+                    string.IsNullOrEmpty(await ServiceProvider.GetService<ISecureStorageService>().GetAsync("refresh_token")))
+                {
+                    return false;
+                }
+
                 var authentication = await ServiceProvider.GetService<ISecurityService>().AuthenticateAsync("Sign in", "Verifying identity for sign in.", "Use PIN");
                 if (!authentication.Authenticated)
                 {
+                    await ServiceProvider.GetService<IAuthenticationService>().LogoutAsync();
                     return false;
                 }
             }

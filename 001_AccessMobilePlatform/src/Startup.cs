@@ -53,7 +53,8 @@ namespace Access.Mobile.Platform
 
             services.UseCalriNia();
 
-            services.AddSingleton(new HttpClient());
+            // Each service gets its own client, as each adds the app's user agent to the one it is given.
+            services.AddTransient(_ => new HttpClient());
             // The app's data folder; MainActivity disposes the database when it is destroyed.
             services.AddSingleton<ILiteDatabase>(new LiteDatabase(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "LocalData.db")));
             services.AddSingleton(CrossFingerprint.Current);

@@ -1,8 +1,10 @@
 // The start: dotnet run --project stubs/Phone [Section.Field=value ...] < commands
 using System;
+using System.IO;
 using System.Threading;
 using Phone;
 using Servers;
+using StandIn;
 
 var servers = StandInServers.StartAsync(5080).GetAwaiter().GetResult();
 foreach (var setting in args)
@@ -18,5 +20,7 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 }
 
 // The phone's main thread stops here, so the servers finish off the thread pool.
+Handset.KillApp();
 SynchronizationContext.SetSynchronizationContext(null);
 servers.DisposeAsync().AsTask().GetAwaiter().GetResult();
+Directory.Delete(Handset.DataDirectory, true);

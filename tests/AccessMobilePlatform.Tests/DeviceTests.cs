@@ -164,10 +164,13 @@ namespace AccessMobilePlatform.Tests
         }
 
         [Fact]
-        public void LocalData_IsStoredReadAndDeleted()
+        public void LocalData_IsStoredReadAndDeletedOnItsOwnPhone()
         {
+            using (var oldPhone = new PhoneSession())
+                oldPhone.Do("call store greeting old phone");
             using var phone = new PhoneSession();
             phone.SignIn();
+            Assert.Contains("get: (none)", phone.Do("call get greeting"));
 
             Assert.Contains("store: True", phone.Do("call store greeting hello there"));
             Assert.Contains("get: hello there", phone.Do("call get greeting"));

@@ -84,6 +84,9 @@ namespace AccessMobilePlatform.Tests
             Assert.Contains("resolvePromise(\"p1\", true)", phone.Do("back"));
             Assert.Contains("rejectPromise(\"p2\", {\"Type\":\"openDocumentError\"",
                 Js(phone, "{\"actionType\":\"openDocument\",\"promiseId\":\"p2\",\"documentRequest\":{\"data\":\"SGk=\"}}"));
+
+            Js(phone, "{\"actionType\":\"openDocument\",\"promiseId\":\"p3\",\"documentRequest\":{\"data\":\"JVBERi0xLjQgdGVzdA==\",\"mimeType\":\"application/pdf\"}}");
+            Assert.Contains("Viewer: document (application/pdf, 13 bytes)", phone.Screen);
         }
 
         [Fact]

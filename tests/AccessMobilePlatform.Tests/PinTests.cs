@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace AccessMobilePlatform.Tests
@@ -19,10 +20,16 @@ namespace AccessMobilePlatform.Tests
         }
 
         [Fact]
-        public void PinSetup_AsksToVerifyAndStartsAgainOnAMismatch()
+        public void PinSetup_IsNeededBeforeTheKeptSignInAndStartsAgainOnAMismatch()
         {
             using var phone = new PhoneSession(Secure);
-            phone.SignIn();
+            phone.SignIn("nopin@example.com");
+            phone.Do("tap Cancel");
+            phone.Do("restart");
+            Assert.Contains("[LoginRegionPage]", phone.Screen);
+            Assert.DoesNotContain("tokens refreshed for nopin@example.com", PhoneSession.Servers.Changes);
+
+            phone.SignIn("nopin@example.com");
             Assert.Contains("\"Please setup a PIN\"", phone.Screen);
 
             phone.EnterPin("123456");
@@ -37,7 +44,7 @@ namespace AccessMobilePlatform.Tests
         }
 
         [Fact]
-        public void PinAuthentication_CountsAttemptsLeftAndStopsAfterTooMany()
+        public void PinAuthentication_CountsAttemptsLeftAndSignsOutAfterTooMany()
         {
             using var phone = SignedInWithPin(Secure);
 
@@ -50,6 +57,9 @@ namespace AccessMobilePlatform.Tests
             Assert.Contains("\"1 attempts left.\"", phone.Screen);
             phone.EnterPin("000000");
 
+            Assert.Contains("[LoginRegionPage]", phone.Screen);
+            Assert.Equal("refresh token revoked for pin@example.com", PhoneSession.Servers.Changes.Last());
+            phone.Do("restart");
             Assert.Contains("[LoginRegionPage]", phone.Screen);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Access.Mobile.Platform;
 using Access.Mobile.Platform.Abstractions.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
@@ -45,6 +46,9 @@ namespace AccessMobilePlatform.Tests
 
             Assert.Contains("[MainPage]", phone.Screen);
             Assert.Contains("tokens issued to ann@example.com", PhoneSession.Servers.Changes);
+            var appRequests = PhoneSession.Servers.UserAgents.Where(userAgent => userAgent.StartsWith("Engage/")).ToList();
+            Assert.NotEmpty(appRequests);
+            Assert.All(appRequests, userAgent => Assert.Equal(userAgent.IndexOf("Engage/"), userAgent.LastIndexOf("Engage/")));
         }
 
         [Fact]

@@ -88,10 +88,10 @@ namespace Access.Mobile.Platform.Implementations
             var filePath = Path.Combine(folder, Path.GetFileName(documentRequest.FileName ?? "document"));
             await _xamarinService.WriteBase64ToDiskAsync(filePath, documentRequest.Data);
 
-            await PlatformOpenFileAsync(filePath);
+            await PlatformOpenFileAsync(filePath, documentRequest.MimeType);
         }
 
-        protected abstract Task PlatformOpenFileAsync(string filePath);
+        protected abstract Task PlatformOpenFileAsync(string filePath, string contentType);
 
         private static IEnumerable<string> GetExtensions(FileType fileType)
         {

@@ -15,11 +15,11 @@ namespace Access.Mobile.Platform.Droid.Implementations
         {
         }
 
-        protected override async Task PlatformOpenFileAsync(string filePath)
+        protected override async Task PlatformOpenFileAsync(string filePath, string contentType)
         {
             try
             {
-                await Launcher.OpenAsync(new OpenFileRequest("filename", new ReadOnlyFile(filePath)));
+                await Launcher.OpenAsync(new OpenFileRequest("filename", new ReadOnlyFile(filePath, contentType)));
                 // The file is deleted once OpenAsync returns, so the handling app must already
                 // have read it by then.
                 File.Delete(filePath);

@@ -251,11 +251,13 @@ namespace Xamarin.Essentials
 
     public class FileBase
     {
-        public FileBase(string fullPath)
+        public FileBase(string fullPath) : this(fullPath, ContentFiles.MimeTypeOf(fullPath)) { }
+
+        public FileBase(string fullPath, string contentType)
         {
             FullPath = fullPath;
             FileName = Path.GetFileName(fullPath);
-            ContentType = ContentFiles.MimeTypeOf(fullPath);
+            ContentType = contentType;
         }
 
         public string FullPath { get; }
@@ -272,7 +274,7 @@ namespace Xamarin.Essentials
 
     public class ReadOnlyFile : FileBase
     {
-        public ReadOnlyFile(string fullPath) : base(fullPath) { }
+        public ReadOnlyFile(string fullPath, string contentType) : base(fullPath, contentType) { }
     }
 
     public class FilePickerFileType

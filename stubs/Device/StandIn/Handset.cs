@@ -29,7 +29,6 @@ namespace StandIn
                         if (e.Key == "System.Net.Http.Response") Interlocked.Decrement(ref _requestsInFlight);
                     }), (name, a, b) => true);
             }));
-            Reset();
         }
 
         #region Screen
@@ -185,8 +184,10 @@ namespace StandIn
             Shade.Channels.Clear();
             Shade.Posted.Clear();
             DataDirectory = Path.Combine(Path.GetTempPath(), "standin-phone-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(DataDirectory);
-            // The app's home, as Android gives each app its own data folder.
+            // The app's home, as Android gives each app its own data folder, with the folders that
+            // its local application data and documents paths need.
+            Directory.CreateDirectory(Path.Combine(DataDirectory, "files"));
+            Directory.CreateDirectory(Path.Combine(DataDirectory, "Documents"));
             Environment.SetEnvironmentVariable("HOME", DataDirectory);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(DataDirectory, "files"));
         }
