@@ -19,8 +19,8 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
     Console.Write(phone.Run(line));
 }
 
-// The phone's main thread stops here, so the servers finish off the thread pool.
 Handset.KillApp();
+// The phone's main thread stops here, so the servers finish off the thread pool.
 SynchronizationContext.SetSynchronizationContext(null);
 servers.DisposeAsync().AsTask().GetAwaiter().GetResult();
 Directory.Delete(Handset.DataDirectory, true);
