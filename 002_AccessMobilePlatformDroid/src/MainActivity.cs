@@ -64,7 +64,9 @@ namespace Access.Mobile.Platform.Droid
         {
             try
             {
+#if DEBUG
                 Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
+#endif
                 // Toolbar and tab resources must be set before base.OnCreate for Forms to use
                 // them.
                 ToolbarResource = global::Access.Mobile.Platform.Droid.Resource.Layout.toolbar;

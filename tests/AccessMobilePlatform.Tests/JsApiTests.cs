@@ -1,5 +1,9 @@
 using System.Net.Http;
 using System.Net.Http.Headers;
+using Access.Mobile.Platform;
+using Access.Mobile.Platform.Abstractions.Enums;
+using Access.Mobile.Platform.Abstractions.Interfaces;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace AccessMobilePlatform.Tests
@@ -145,6 +149,7 @@ namespace AccessMobilePlatform.Tests
             var output = Js(phone, "{\"actionType\":\"setOrientation\",\"promiseId\":\"p1\",\"screenRequest\":{\"orientation\":\"landscape\"}}");
             Assert.Contains("resolvePromise(\"p1\", true)", output);
             Assert.Contains("display: landscape, rotation 90, locked: SensorLandscape", phone.Screen);
+            Assert.Equal(DisplayOrientation.Landscape, App.ServiceProvider.GetService<IDeviceService>().GetCurrentOrientation());
 
             Js(phone, "{\"actionType\":\"setOrientation\",\"promiseId\":\"p2\",\"screenRequest\":{\"orientation\":\"any\"}}");
             Assert.Contains("display: portrait, rotation 0, locked: Unspecified", phone.Screen);

@@ -73,7 +73,7 @@ namespace AccessMobilePlatform.Tests
         }
 
         [Fact]
-        public async Task PinPage_ASuccessRestoresTheFullNumberOfAttempts()
+        public async Task PinPage_ASuccessRestoresTheFullNumberOfAttemptsAndEmptiesTheEntry()
         {
             var appCenter = new AppCenterService();
             var storage = new SecureStorageService(appCenter);
@@ -83,8 +83,10 @@ namespace AccessMobilePlatform.Tests
             var first = pin.AuthenticateAsync();
             await pin.HandlePinEnteredOnAuthenticateAsync("000000");
             Assert.Equal("2 attempts left.", pin.PinEntryText);
-            await pin.HandlePinEnteredOnAuthenticateAsync("123456");
+            foreach (var digit in "123456")
+                await pin.NumberEnteredCommand.ExecuteAsync(digit.ToString());
             Assert.True((await first).Authenticated);
+            Assert.Equal("Cancel", pin.CancelText);
 
             var second = pin.AuthenticateAsync();
             await pin.HandlePinEnteredOnAuthenticateAsync("000000");
@@ -129,8 +131,7 @@ namespace AccessMobilePlatform.Tests
 
             Assert.Equal("fresh", await authentication.GetAccessTokenAsync());
             await Task.Delay(3300);
-            Assert.Equal("fresh", await authentication.GetAccessTokenAsync());
-            await Task.Delay(800);
+            Assert.Equal("renewed", await authentication.GetAccessTokenAsync());
             Assert.Equal("r1", oidc.RefreshedWith);
             Assert.Null(await authentication.GetAccessTokenAsync());
         }

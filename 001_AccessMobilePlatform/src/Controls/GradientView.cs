@@ -139,9 +139,9 @@ namespace Access.Mobile.Platform.Controls
 
             // Null positions spread the two colours evenly; Clamp holds the end colours past the
             // endpoints.
-            SKShader shader = SKShader.CreateLinearGradient(gradientStartPoint,
+            using SKShader shader = SKShader.CreateLinearGradient(gradientStartPoint,
                 gradientEndPoint, gradientColors, null, SKShaderTileMode.Clamp);
-            var paint = new SKPaint
+            using var paint = new SKPaint
             {
                 Style = SKPaintStyle.Fill,
                 Shader = shader

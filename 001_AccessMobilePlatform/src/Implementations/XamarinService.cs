@@ -171,9 +171,10 @@ namespace Access.Mobile.Platform.Implementations
         public async Task<string> ConvertFileResultToBase64StringAsync(FileResult file)
         {
             byte[] bytes;
+            using (var stream = await file.OpenReadAsync())
             using (var memoryStream = new MemoryStream())
             {
-                (await file.OpenReadAsync()).CopyTo(memoryStream);
+                stream.CopyTo(memoryStream);
                 bytes = memoryStream.ToArray();
             }
 

@@ -284,6 +284,7 @@ namespace Access.Mobile.Platform.ViewModels
         {
             _messagingService.Unsubscribe<ShowLoadingIndicatorMessage>(this);
             _messagingService.Unsubscribe<HideLoadingIndicatorMessage>(this);
+            _messagingService.Unsubscribe<OnSleepMessage>(this);
             _messagingService.Unsubscribe<ResumeApplicationMessage>(this);
             _messagingService.Unsubscribe<ReloadWebAppMessage>(this);
             _messagingService.Unsubscribe<UnsubscribeFromMessagingServiceMessage>(this);

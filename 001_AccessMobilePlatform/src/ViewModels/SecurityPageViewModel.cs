@@ -147,8 +147,10 @@ namespace Access.Mobile.Platform.ViewModels
                         Status = SecurityAuthenticationResultStatus.Authenticated
                     });
 
-                    // A success also restores the full attempt count.
+                    // A success also restores the full attempt count and empties the entry, so a
+                    // later authentication on this page starts from the first digit.
                     _retries = 0;
+                    Clear();
                 }
                 else
                 {
@@ -339,7 +341,11 @@ namespace Access.Mobile.Platform.ViewModels
                         Status = SecurityAuthenticationResultStatus.Authenticated
                     });
 
+                    // A reset reached from authentication ends as a right PIN does: full attempt
+                    // count, empty entry.
+                    _retries = 0;
                     _passcode = null;
+                    Clear();
                 }
                 else
                 {

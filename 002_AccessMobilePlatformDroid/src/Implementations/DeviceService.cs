@@ -18,7 +18,7 @@ namespace Access.Mobile.Platform.Droid.Implementations
         private readonly IAppCenterService _appCenterService;
         private readonly ICurrentActivityService _currentActivityService;
         /// <summary>
-        /// Set only in the constructor; the lock and unlock methods below do not update it.
+        /// The orientation last locked; All once unlocked.
         /// </summary>
         private DisplayOrientation _lockedOrientation;
 
@@ -77,12 +77,14 @@ namespace Access.Mobile.Platform.Droid.Implementations
         {
             var activity = _currentActivityService.GetCurrentActivity();
             activity.RequestedOrientation = this.Convert(orientation);
+            _lockedOrientation = orientation;
         }
 
         public override void UnlockOrientation()
         {
             var activity = _currentActivityService.GetCurrentActivity();
             activity.RequestedOrientation = this.Convert(DisplayOrientation.All);
+            _lockedOrientation = DisplayOrientation.All;
         }
 
         /// <summary>

@@ -20,8 +20,8 @@ namespace Access.Mobile.Platform.Droid.Implementations
             try
             {
                 await Launcher.OpenAsync(new OpenFileRequest("filename", new ReadOnlyFile(filePath, contentType)));
-                // The file is deleted once OpenAsync returns, so the handling app must already
-                // have read it by then.
+                // The launcher hands the viewing app a shared copy, so this app's file can go
+                // once OpenAsync returns.
                 File.Delete(filePath);
             }
             catch

@@ -389,7 +389,14 @@ namespace Access.Mobile.Platform.Droid.Implementations
         /// </summary>
         async Task<SharedFile> GetScaledImageFromUriAsync(AndroidNetUri uri)
         {
-            var stream = _currentActivityService.GetCurrentContext().ContentResolver.OpenInputStream(uri);
+            // The resolver's stream may not seek, so it is read into memory, which the decode
+            // passes and the orientation check rewind; the resolver's stream is then closed.
+            var stream = new MemoryStream();
+            using (var inputStream = _currentActivityService.GetCurrentContext().ContentResolver.OpenInputStream(uri))
+            {
+                await inputStream.CopyToAsync(stream);
+            }
+            stream.Seek(0, SeekOrigin.Begin);
 
             var bitmapOptions = new BitmapFactory.Options
             {
@@ -407,8 +414,7 @@ namespace Access.Mobile.Platform.Droid.Implementations
             bitmapOptions.InJustDecodeBounds = false;
             bitmapOptions.InSampleSize = scale;
 
-            // The bounds pass consumed the stream, so it is rewound before decoding again; this
-            // requires a seekable stream.
+            // The bounds pass consumed the stream, so it is rewound before decoding again.
             stream.Seek(0, SeekOrigin.Begin);
             Bitmap bitmap = await BitmapFactory.DecodeStreamAsync(stream, null, bitmapOptions);
             // Orientation is read after decoding because CheckOrientation rewinds the same stream.
@@ -549,9 +555,10 @@ namespace Access.Mobile.Platform.Droid.Implementations
         /// </summary>
         string GetFileName(AndroidNetUri uri, string type)
         {
+            ICursor cursor = null;
             try
             {
-                var cursor = _currentActivityService.GetCurrentContext().ContentResolver.Query(uri, null, null, null);
+                cursor = _currentActivityService.GetCurrentContext().ContentResolver.Query(uri, null, null, null);
                 int nameIndex = cursor.GetColumnIndex(IOpenableColumns.DisplayName);
                 cursor.MoveToFirst();
                 string documentName = cursor.GetString(nameIndex);
@@ -561,6 +568,7 @@ namespace Access.Mobile.Platform.Droid.Implementations
             }
             catch (Exception)
             {
+                cursor?.Close();
                 try
                 {
                     string fileName = "";

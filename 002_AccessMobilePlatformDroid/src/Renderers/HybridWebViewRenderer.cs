@@ -58,6 +58,7 @@ namespace Access.Mobile.Platform.Droid.Renderers
 
             if (e.OldElement != null)
             {
+                e.OldElement.PropertyChanged -= HybridWebView_PropertyChanged;
                 Control.RemoveJavascriptInterface("jsBridge");
             }
 

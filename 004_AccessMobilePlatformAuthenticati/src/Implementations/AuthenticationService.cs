@@ -156,7 +156,7 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.Implementations
                 }
 
                 // Successful only when the signed-in email exactly matches the saved one.
-                if (!lastLoggedInUserEmail.Equals(oidcResponse.Email))
+                if (!string.Equals(lastLoggedInUserEmail, oidcResponse.Email))
                 {
                     return LoginResult.MismatchCredentials;
                 }
@@ -293,11 +293,11 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.Implementations
                     return _accessToken;
                 }
 
-                // Past the cutoff but before expiry, a refresh is started and the still-valid
-                // current token is returned.
+                // Past the cutoff but before expiry, the token is refreshed within the lock; if the
+                // refresh fails, the still-valid current token is returned.
                 if (now < _expiresAt)
                 {
-                    AuthenticateWithRefreshTokenAsync();
+                    await AuthenticateWithRefreshTokenAsync();
                     return _accessToken;
                 }
 

@@ -83,10 +83,10 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.ViewModels
             get
             {
                 var currentAssembly = typeof(LoginPageViewModel).GetTypeInfo().Assembly;
-                var stream = currentAssembly.GetManifestResourceStream("Access.Mobile.Platform.Authentication.CalriNia.Images.Logo.png");
+                // Each load opens its own stream, since the loader closes the one it reads.
                 return ImageSource.FromStream(() =>
                 {
-                    return stream;
+                    return currentAssembly.GetManifestResourceStream("Access.Mobile.Platform.Authentication.CalriNia.Images.Logo.png");
                 });
             }
         }
@@ -100,7 +100,8 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.ViewModels
         {
             get
             {
-                // Read when the view fetches it. It is only re-raised here on the resume message.
+                // Read when the view fetches it. It is re-raised when sign-in is turned off or on,
+                // and on the resume message.
                 if (_canSignIn)
                 {
                     return _uiService.GetResourceFromDictionary<Color>("PrimaryAccent");
@@ -251,6 +252,7 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.ViewModels
         {
             _canSignIn = value;
             ((AsyncCommand)LoginCommand).RaiseCanExecuteChanged();
+            OnPropertyChanged("LoginButtonBackgroundColor");
         }
 
         private void SwitchEnvironment()

@@ -135,7 +135,8 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.ViewModels
         {
             get
             {
-                // Read when the view fetches it. It is only re-raised here on the resume message.
+                // Read when the view fetches it. It is re-raised when sign-in is turned off or on,
+                // and on the resume message.
                 if (_canSignIn)
                 {
                     return _uiService.GetResourceFromDictionary<Color>("PrimaryAccent");
@@ -347,6 +348,7 @@ namespace Access.Mobile.Platform.Authentication.CalriNia.ViewModels
         {
             _canSignIn = value;
             ((AsyncCommand)LoginCommand).RaiseCanExecuteChanged();
+            OnPropertyChanged("LoginButtonBackgroundColor");
         }
 
         private void SwitchEnvironment()

@@ -2,7 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -148,8 +150,13 @@ namespace Android.Content
     {
         public Stream OpenInputStream(Android.Net.Uri uri)
         {
-            // Read whole, as a seekable stream, the way the provider's file descriptor allows.
-            return new MemoryStream(File.ReadAllBytes(ContentFiles.PathOf(uri)));
+            // The provider writes the file into a pipe, as one that streams its content does, so
+            // the stream reads forward only and cannot seek.
+            var bytes = File.ReadAllBytes(ContentFiles.PathOf(uri));
+            var writer = new AnonymousPipeServerStream(PipeDirection.Out);
+            var reader = new AnonymousPipeClientStream(PipeDirection.In, writer.ClientSafePipeHandle);
+            Task.Run(() => { using (writer) writer.Write(bytes, 0, bytes.Length); });
+            return reader;
         }
 
         public string GetType(Android.Net.Uri uri) => ContentFiles.MimeTypeOf(ContentFiles.PathOf(uri));
