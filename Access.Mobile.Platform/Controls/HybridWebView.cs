@@ -48,16 +48,15 @@ namespace Access.Mobile.Platform.Controls
             {
                 if (string.IsNullOrEmpty(data))
                 {
-                    return await Task.FromResult((string)null);
+                    return null;
                 }
 
-                var result = await _jsApiEventHandler.ProcessAsync(data);
-                return result;
+                return await _jsApiEventHandler.ProcessAsync(data);
             }
             catch (Exception e)
             {
                 _appCenterService.TrackError(e);
-                return await Task.FromResult((string)null);
+                return null;
             }
         }
 

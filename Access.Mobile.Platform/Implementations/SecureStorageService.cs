@@ -32,7 +32,7 @@ namespace Access.Mobile.Platform.Implementations
             {
                 _appCenterService.TrackError(e);
 
-                return await Task.FromResult(default(string));
+                return null;
             }
         }
 

@@ -202,11 +202,11 @@ namespace Access.Mobile.Platform.Implementations
             {
                 _appCenterService.TrackError(ex);
 
-                return await Task.FromResult(new SecurityAuthenticationResult()
+                return new SecurityAuthenticationResult()
                 {
                     Status = SecurityAuthenticationResultStatus.UnknownError,
                     ErrorMessage = ex.Message,
-                });
+                };
             }
             finally
             {

@@ -61,9 +61,7 @@ namespace Access.Mobile.Platform.Implementations
             try
             {
                 // This returns false when no document has this key, rather than throwing.
-                var result = _localDataCollection.Delete(key);
-
-                return result;
+                return _localDataCollection.Delete(key);
             }
             catch (Exception ex)
             {

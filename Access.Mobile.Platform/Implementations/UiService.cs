@@ -80,9 +80,7 @@ namespace Access.Mobile.Platform.Implementations
             {
                 IsAlertCurrentlyDisplayed = true;
 
-                var result = await Application.Current.MainPage.DisplayAlert(title, message, accept, cancel);
-
-                return result;
+                return await Application.Current.MainPage.DisplayAlert(title, message, accept, cancel);
             }
             catch (Exception ex)
             {

@@ -46,7 +46,7 @@ namespace Access.Mobile.Platform.JsApi.EventHandler
                         return requestParameters?.PromiseId.RejectPromise("FeatureNotFoundError", "Sorry, we cannot complete this request. Please update the app to the latest version to enable all the latest features.");
                     }
 
-                    return await Task.FromResult("alert('Sorry, we cannot complete this request. Please update the app to the latest version to enable all the latest features.')");
+                    return "alert('Sorry, we cannot complete this request. Please update the app to the latest version to enable all the latest features.')";
                 }
 
                 return await service.HandleAsync(jsEvent);
@@ -61,7 +61,7 @@ namespace Access.Mobile.Platform.JsApi.EventHandler
                 });
             }
 
-            return await Task.FromResult((string)null);
+            return null;
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace Access.Mobile.Platform.JsApi.Events
             _messagingService.Send(new HideLoadingIndicatorMessage());
 
             // A null result means no script is returned to the web page.
-            return await Task.FromResult((string)null);
+            return null;
         }
     }
 }

@@ -51,7 +51,7 @@ namespace Access.Mobile.Platform.JsApi.Events
 
             _messagingService.Send(new ReloadWebAppMessage());
 
-            return await Task.FromResult((string)null);
+            return null;
         }
     }
 }

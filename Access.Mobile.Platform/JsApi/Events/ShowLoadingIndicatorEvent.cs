@@ -27,7 +27,7 @@ namespace Access.Mobile.Platform.JsApi.Events
             _messagingService.Send(new ShowLoadingIndicatorMessage(parameters?.Title));
 
             // No promise is resolved, so the page gets no confirmation.
-            return await Task.FromResult((string)null);
+            return null;
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Access.Mobile.Platform.JsApi.Events
         {
             _messagingService.Send(new SignUserOutMessage());
 
-            return await Task.FromResult((string)null);
+            return null;
         }
     }
 }
