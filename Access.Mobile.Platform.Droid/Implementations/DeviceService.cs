@@ -100,7 +100,7 @@ namespace Access.Mobile.Platform.Droid.Implementations
             try
             {
                 // The theme is read only on API level 8 and above; older versions report Light.
-                if ((int)Build.VERSION.SdkInt >= 8)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Froyo)
                 {
                     // Masking with NightMask keeps only the night bits. NightUndefined falls
                     // through to the throw and is then reported as Light.

@@ -13,6 +13,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Froyo = 8,
         O = 26,
         Tiramisu = 33
     }
