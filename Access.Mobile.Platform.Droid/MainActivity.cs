@@ -391,18 +391,18 @@ namespace Access.Mobile.Platform.Droid
             {
                 try
                 {
-                    var r = new Android.Graphics.Rect();
+                    var visibleFrame = new Android.Graphics.Rect();
 
-                    currentContent.GetWindowVisibleDisplayFrame(r);
-                    int cHeight = r.Bottom;
+                    currentContent.GetWindowVisibleDisplayFrame(visibleFrame);
+                    int viewableHeight = visibleFrame.Bottom;
 
                     // _viewableHeight starts at 0, so the first layout pass always applies a
                     // height. After that, the content is resized only when the visible bottom edge
                     // moves.
-                    if (cHeight != _viewableHeight)
+                    if (viewableHeight != _viewableHeight)
                     {
                         int viewHeight = currentContent.RootView.Height;
-                        int viewHeightDiff = viewHeight - cHeight;
+                        int viewHeightDiff = viewHeight - viewableHeight;
 
                         // The new height works out to the visible frame's bottom edge. With a 2000
                         // px root view and a keyboard leaving the visible bottom at 1200, the
@@ -411,7 +411,7 @@ namespace Access.Mobile.Platform.Droid
 
                         currentContent.RequestLayout();
 
-                        _viewableHeight = cHeight;
+                        _viewableHeight = viewableHeight;
                     }
                 }
                 catch (Exception ex) 

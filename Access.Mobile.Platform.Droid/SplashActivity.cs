@@ -74,8 +74,8 @@ namespace Access.Mobile.Platform.Droid
             }
             catch (Exception ex)
             {
-                var applicationInsightsService = App.ServiceProvider.GetService<IAppCenterService>();
-                applicationInsightsService.TrackError(ex, null);
+                var appCenterService = App.ServiceProvider.GetService<IAppCenterService>();
+                appCenterService.TrackError(ex, null);
                 throw;
             }
         }
