@@ -10,7 +10,7 @@ namespace Access.Mobile.Platform.Controls
     /// </summary>
     public class GradientView : ContentView
     {
-        #region Constants
+        #region Fields
 
         private readonly SKCanvasView _canvasView;
 
@@ -66,8 +66,8 @@ namespace Access.Mobile.Platform.Controls
         /// </summary>
         static void StartColorPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var boxView = (GradientView)bindable;
-            boxView.StartColor = (Color)newValue;
+            var gradientView = (GradientView)bindable;
+            gradientView.StartColor = (Color)newValue;
         }
         #endregion
 
@@ -90,8 +90,8 @@ namespace Access.Mobile.Platform.Controls
 
         static void EndColorPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var boxView = (GradientView)bindable;
-            boxView.EndColor = (Color)newValue;
+            var gradientView = (GradientView)bindable;
+            gradientView.EndColor = (Color)newValue;
         }
         #endregion
 
@@ -114,8 +114,8 @@ namespace Access.Mobile.Platform.Controls
 
         static void HorizontalPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var boxView = (GradientView)bindable;
-            boxView.Horizontal = (bool)newValue;
+            var gradientView = (GradientView)bindable;
+            gradientView.Horizontal = (bool)newValue;
         }
         #endregion
 
