@@ -24,7 +24,7 @@ namespace Access.Mobile.Platform
         {
             Resources.MergedDictionaries.Add(new Fonts());
             Resources.MergedDictionaries.Add(ServiceProvider.GetService<IDeviceService>().GetOperatingSystemTheme() == Theme.Dark
-                ? (ResourceDictionary)new DarkTheme()
+                ? new DarkTheme()
                 : new LightTheme());
 
             MainPage = new EntryPage();
